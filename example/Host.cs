@@ -6,43 +6,20 @@ using UnityEngine;
 public static class Host
 {
     public const float SlopeAngle = 20, WallDistance = 15;
-    public static Component[] Plugins;
     public static ObjectDB Db;
     public static Player Player;
 
+    // The item database, a slope with a wall across it downhill and the local player at its top.
     public static void Main()
     {
-        Start();
-        var skis = Db.GetItemPrefab("Skis").GetComponent<ItemDrop>().m_itemData;
-        Recipe recipe = Db.m_recipes.Single();
-        Console.WriteLine($"{skis.m_shared.m_name}: {skis.m_shared.m_description} {recipe.m_craftingStation}: {string.Join(" ", recipe.m_resources)} " +
-            $"status effect: {skis.m_shared.m_equipStatusEffect != null} icon: {skis.m_shared.m_icons[0] != null}");
-        Player.EquipItem(skis);
-        // Push off, slide, turn right and back left, brake, slide on into the wall.
-        for (int frame = 1; frame <= 300; frame++)
+        foreach (Type plugin in Assembly.Load("JotunnModStub").GetTypes().Where(t => t.IsSubclassOf(typeof(BaseUnityPlugin)) && t.IsDefined(typeof(BepInPlugin))))
         {
-            ZInput.SetButton("Forward", frame <= 25);
-            ZInput.SetButton("Right", frame > 55 && frame <= 80);
-            ZInput.SetButton("Left", frame > 80 && frame <= 105);
-            ZInput.SetButton("Jump", frame > 105 && frame <= 130);
-            Engine.Frame();
-            if (frame % 25 == 0)
-            {
-                Console.WriteLine($"{frame / 50f}s {Player.transform.position:F2} speed {Player.GetComponent<Rigidbody>().linearVelocity.magnitude:F2} " +
-                    $"heading {Vector3.Angle(Vector3.forward, Player.transform.forward):F0} stamina {Player.m_stamina:F1}");
-            }
+            new GameObject(plugin.Name).AddComponent(plugin);
         }
-    }
-
-    // The item database, a slope with a wall across it downhill and the local player at its top.
-    public static void Start()
-    {
-        Plugins = Assembly.Load("JotunnModStub").GetTypes().Where(t => t.IsSubclassOf(typeof(BaseUnityPlugin)) && t.IsDefined(typeof(BepInPlugin)))
-            .Select(t => new GameObject(t.Name).AddComponent(t)).ToArray();
         Db = StartObjectDB();
-        foreach (var (layer, position, tilt) in new[] { ("terrain", Vector3.zero, SlopeAngle), ("static_solid", OnSlope(WallDistance), -90) })
+        foreach (var (name, position, tilt) in new[] { ("Ground", Vector3.zero, SlopeAngle), ("Wall", OnSlope(WallDistance), -90) })
         {
-            var plane = new GameObject(layer) { layer = LayerMask.NameToLayer(layer) };
+            var plane = new GameObject(name);
             (plane.transform.position, plane.transform.rotation) = (position, Quaternion.Euler(tilt, 0, 0));
             plane.AddComponent<Collider>();
         }
@@ -53,6 +30,25 @@ public static class Host
         new GameObject("RightFoot").transform.SetParent(body.transform, false);
         Player = Player.m_localPlayer = body.AddComponent<Player>();
         Engine.Frame();
+        Recipe recipe = Db.m_recipes.Single();
+        var skis = recipe.m_item.m_itemData;
+        Console.WriteLine($"{skis.m_shared.m_name}: {skis.m_shared.m_description} {recipe.m_craftingStation}: {string.Join(" ", recipe.m_resources)} " +
+            $"status effect: {skis.m_shared.m_equipStatusEffect != null} icon: {skis.m_shared.m_icons[0] != null}");
+        Player.EquipItem(skis);
+        // Push off, slide, turn right and back left, brake, slide on into the wall.
+        for (int frame = 1; frame <= 300; frame++)
+        {
+            foreach (var (key, from) in new[] { ("Forward", 0), ("Right", 55), ("Left", 80), ("Jump", 105) })
+            {
+                ZInput.SetButton(key, frame > from && frame <= from + 25);
+            }
+            Engine.Frame();
+            if (frame % 25 == 0)
+            {
+                Console.WriteLine($"{frame / 50f}s {Player.transform.position:F2} speed {Player.GetComponent<Rigidbody>().linearVelocity.magnitude:F2} " +
+                    $"heading {Vector3.Angle(Vector3.forward, Player.transform.forward):F0} stamina {Player.m_stamina:F1}");
+            }
+        }
     }
 
     public static ObjectDB StartObjectDB()

@@ -96,17 +96,17 @@ public class Player : Humanoid
         m_moveDir = m_autoRun ? Vector3.forward : movedir;
     }
 
-    // The player controller's part, for the local player.
+    // The player controller's part.
     protected override void FixedUpdate()
     {
         if (this == m_localPlayer)
         {
-            SetControls(new(Axis("Right", "Left"), 0, Axis("Forward", "Backward")), ZInput.GetButton("Jump"), false, false, ZInput.GetButton("AutoRun"), false);
+            SetControls(new(Axis("Right") - Axis("Left"), 0, Axis("Forward") - Axis("Backward")), ZInput.GetButton("Jump"), false, false, ZInput.GetButton("AutoRun"), false);
         }
         base.FixedUpdate();
     }
 
-    private static float Axis(string positive, string negative) => (ZInput.GetButton(positive) ? 1 : 0) - (ZInput.GetButton(negative) ? 1 : 0);
+    private static float Axis(string button) => ZInput.GetButton(button) ? 1 : 0;
 }
 
 public static class ZInput
@@ -118,11 +118,10 @@ public static class ZInput
     public static void SetButton(string name, bool down) => _ = down ? held.Add(name) : held.Remove(name);
 }
 
+// Animation is not rebuilt.
 public class ZSyncAnimation : MonoBehaviour
 {
-    public Dictionary<string, float> m_floats = new();
-
-    public void SetFloat(string name, float value) => m_floats[name] = value;
+    public void SetFloat(string name, float value) { }
 }
 
 public class Skills

@@ -1,8 +1,5 @@
-// Stand-in for the BepInEx mod loader's plugin types and the Jotunn modding library, only what is called.
-// Jotunn's network handshake is not rebuilt, nor is its icon renderer: it returns a blank placeholder sprite.
+// Stand-in for BepInEx's plugin types and the Jotunn library. No network handshake; icons are blank sprites.
 using System.Reflection;
-using Jotunn.Configs;
-using Jotunn.Entities;
 using UnityEngine;
 
 namespace BepInEx
@@ -76,7 +73,7 @@ namespace Jotunn.Entities
         public ItemDrop ItemDrop;
         public Recipe Recipe;
 
-        public CustomItem(string name, string basePrefabName, ItemConfig itemConfig)
+        public CustomItem(string name, string basePrefabName, Configs.ItemConfig itemConfig)
         {
             ItemPrefab = UnityEngine.Object.Instantiate(ObjectDB.instance.GetItemPrefab(basePrefabName), null);
             ItemPrefab.name = name;
@@ -94,7 +91,7 @@ namespace Jotunn.Managers
     {
         public static LocalizationManager Instance = new();
 
-        public CustomLocalization GetLocalization() => new();
+        public Entities.CustomLocalization GetLocalization() => new();
     }
 
     public class PrefabManager
@@ -108,7 +105,7 @@ namespace Jotunn.Managers
     {
         public static ItemManager Instance = new();
 
-        public void AddItem(CustomItem customItem)
+        public void AddItem(Entities.CustomItem customItem)
         {
             ObjectDB.instance.m_items.Add(customItem.ItemPrefab);
             ObjectDB.instance.m_recipes.Add(customItem.Recipe);
@@ -118,9 +115,9 @@ namespace Jotunn.Managers
     public class RenderManager
     {
         public static RenderManager Instance = new();
-        public static Quaternion IsometricRotation = Quaternion.Euler(30, 45, 0);
+        public static Quaternion IsometricRotation;
 
-        public Sprite Render(RenderRequest renderRequest) => new() { name = renderRequest.Target.name };
+        public Sprite Render(RenderRequest renderRequest) => new();
 
         public class RenderRequest(GameObject target)
         {

@@ -1,15 +1,13 @@
-// Stand-in for the Unity engine, only what is called. Nothing is rendered; a collider is an infinite plane.
+// Stand-in for the Unity engine, only what is called. Nothing is rendered, a collider is an infinite plane,
+// and layers are not kept: every collider is in every mask.
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using N = System.Numerics;
 
 namespace UnityEngine;
 
-public struct Vector3 : IFormattable
+public record struct Vector3(float x, float y, float z) : IFormattable
 {
-    public float x, y, z;
-
-    public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
     public static implicit operator N.Vector3(Vector3 v) => new(v.x, v.y, v.z);
     public static implicit operator Vector3(N.Vector3 v) => new(v.X, v.Y, v.Z);
     public static Vector3 zero => default;
@@ -17,7 +15,7 @@ public struct Vector3 : IFormattable
     public static Vector3 down => new(0, -1, 0);
     public static Vector3 forward => new(0, 0, 1);
     public float magnitude => ((N.Vector3)this).Length();
-    public Vector3 normalized => magnitude > 1e-5f ? this * (1 / magnitude) : zero;
+    public Vector3 normalized => this * (1 / magnitude);
     public static Vector3 operator +(Vector3 a, Vector3 b) => (N.Vector3)a + (N.Vector3)b;
     public static Vector3 operator -(Vector3 a, Vector3 b) => (N.Vector3)a - (N.Vector3)b;
     public static Vector3 operator *(Vector3 a, float d) => (N.Vector3)a * d;
@@ -58,10 +56,7 @@ public struct RaycastHit { public Vector3 normal; }
 
 public struct LayerMask
 {
-    private static readonly string[] layers = { "Default", "static_solid", "Default_small", "piece", "terrain" };
-
-    public static int NameToLayer(string layerName) => Array.IndexOf(layers, layerName);
-    public static int GetMask(params string[] layerNames) => layerNames.Sum(n => 1 << NameToLayer(n));
+    public static int GetMask(params string[] layerNames) => ~0;
 }
 
 public static class Time { public static float time, fixedDeltaTime = 0.02f; }
@@ -79,7 +74,6 @@ public class Object
         inside = (original as GameObject).GetComponentsInChildren<Component>(true).SelectMany(c => new Object[] { c, c.gameObject }).ToHashSet();
         copies = new(ReferenceEqualityComparer.Instance);
         var copy = (GameObject)Copy(original);
-        copy.name += "(Clone)";
         copy.transform.SetParent(parent, false);
         Component.all.AddRange(copies.Values.OfType<Component>());
         return copy as T;
@@ -121,7 +115,6 @@ public class Object
 
 public class GameObject : Object
 {
-    public int layer;
     private bool active = true;
     private readonly List<Component> components = new();
 
@@ -265,7 +258,7 @@ public static class Physics
     {
         hitInfo = default;
         float nearest = float.MaxValue;
-        foreach (Collider c in Collider.Active.Where(c => (layerMask & 1 << c.gameObject.layer) != 0))
+        foreach (Collider c in Collider.Active)
         {
             Vector3 n = c.transform.up;
             float distance = Vector3.Dot(origin - c.transform.position, n), closing = -Vector3.Dot(direction.normalized, n);
@@ -279,7 +272,6 @@ public static class Physics
     }
 }
 
-// The host's frame.
 public static class Engine
 {
     internal static readonly List<(MonoBehaviour target, string method, float time)> invokes = new();
@@ -295,7 +287,7 @@ public static class Engine
         Array.ForEach(live, b => Send(b, "LateUpdate"));
         var due = invokes.Where(i => i.time <= Time.time).ToArray();
         invokes.RemoveAll(due.Contains);
-        Array.ForEach(due.Where(i => Component.all.Contains(i.target)).ToArray(), i => Send(i.target, i.method));
+        Array.ForEach(due, i => Send(i.target, i.method));
     }
 
     internal static void Send(Component target, string message) =>
