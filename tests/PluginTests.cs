@@ -8,7 +8,7 @@ public class PluginTests
     private static readonly StringWriter Log = new();
     private static readonly Player Player;
 
-    // The example runs once, loading the plugin: its output shows the jobs, and the rules are tried after it.
+    // The example runs once: its output shows the jobs.
     static PluginTests()
     {
         Console.SetOut(Log);
