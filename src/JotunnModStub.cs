@@ -293,27 +293,27 @@ namespace JotunnModStub
 
             // Facing straight down a 30 degree slope: 1 * 0.5 * 8 adds 4 units per second each
             // second.
-            speed += slope * onSnow * 8f * dt;
+            speed += slope * onSnow * SpeedConstant * dt;
 
             Player p = (Player)__instance;
             // Pushing raises speed toward 4 at 4 per second and drains run stamina, which falls to
             // half at full Run skill.
-            if (SkiControls.Push > 0f && speed < 4f && p.HaveStamina(0f))
+            if (SkiControls.Push > 0f && speed < PushMaxSpeed && p.HaveStamina(0f))
             {
-                speed = Mathf.MoveTowards(speed, 4f, 4f * dt);
+                speed = Mathf.MoveTowards(speed, PushMaxSpeed, PushForce * dt);
                 float drain = p.m_runStaminaDrain * Mathf.Lerp(1f, 0.5f, p.GetSkillFactor(Skills.SkillType.Run));
                 p.UseStamina(drain * dt * Game.m_moveStaminaRate);
             }
 
             // Friction pulls speed toward zero from either sign at 1 per second.
-            speed = Mathf.MoveTowards(speed, 0f, 1f * dt);
+            speed = Mathf.MoveTowards(speed, 0f, Friction * dt);
 
             if (SkiControls.Brake)
             {
                 speed = Mathf.MoveTowards(speed, 0f, BrakeStrength * dt);
             }
 
-            speed = Mathf.Clamp(speed, -20f, MaxSpeed);
+            speed = Mathf.Clamp(speed, -MaxSpeed, MaxSpeed);
 
             // Horizontal sweep direction, flipped when sliding backward; Mathf.Sign(0) is 1, so at
             // rest it points forward.
