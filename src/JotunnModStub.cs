@@ -289,11 +289,11 @@ namespace JotunnModStub
             // 1 when facing straight downhill, -1 uphill, 0 across the slope.
             float slope = Vector3.Dot(alongSlope, down);
             // Steepness factor: flat gives 0, a 30 degree slope 0.5, and 60 degrees or more 1.
-            float onSnow = Mathf.Clamp01(Vector3.Angle(Vector3.up, normal) / 60f);
+            float steepness = Mathf.Clamp01(Vector3.Angle(Vector3.up, normal) / 60f);
 
             // Facing straight down a 30 degree slope: 1 * 0.5 * 8 adds 4 units per second each
             // second.
-            speed += slope * onSnow * SpeedConstant * dt;
+            speed += slope * steepness * SpeedConstant * dt;
 
             Player p = (Player)__instance;
             // Pushing raises speed toward 4 at 4 per second and drains run stamina, which falls to
