@@ -148,6 +148,7 @@ public class GameObject : Object
 public class Component : Object
 {
     internal static readonly List<Component> all = new();
+    internal static IEnumerable<T> Active<T>() where T : Component => all.OfType<T>().Where(c => c.gameObject.activeInHierarchy);
 
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
@@ -221,10 +222,7 @@ public class AssetBundle : Object
     }
 }
 
-public class Collider : Component
-{
-    internal static IEnumerable<Collider> Active => all.OfType<Collider>().Where(c => c.gameObject.activeInHierarchy);
-}
+public class Collider : Component { }
 
 public class Rigidbody : Component
 {
@@ -236,7 +234,7 @@ public class Rigidbody : Component
     {
         linearVelocity.y -= 9.81f * Time.fixedDeltaTime;
         transform.position += linearVelocity * Time.fixedDeltaTime;
-        foreach (Collider c in Collider.Active)
+        foreach (Collider c in Active<Collider>())
         {
             Vector3 n = c.transform.up;
             float depth = Vector3.Dot(transform.position - c.transform.position, n);
@@ -258,7 +256,7 @@ public static class Physics
     {
         hitInfo = default;
         float nearest = float.MaxValue;
-        foreach (Collider c in Collider.Active)
+        foreach (Collider c in Component.Active<Collider>())
         {
             Vector3 n = c.transform.up;
             float distance = Vector3.Dot(origin - c.transform.position, n), closing = -Vector3.Dot(direction.normalized, n);
@@ -280,10 +278,10 @@ public static class Engine
     public static void Frame()
     {
         Time.time += Time.fixedDeltaTime;
-        MonoBehaviour[] live = Component.all.OfType<MonoBehaviour>().Where(b => b.gameObject.activeInHierarchy).ToArray();
+        MonoBehaviour[] live = Component.Active<MonoBehaviour>().ToArray();
         Array.ForEach(live.Where(started.Add).ToArray(), b => Send(b, "Start"));
         Array.ForEach(live, b => Send(b, "FixedUpdate"));
-        Array.ForEach(Component.all.OfType<Rigidbody>().Where(b => b.gameObject.activeInHierarchy).ToArray(), b => b.Step());
+        Array.ForEach(Component.Active<Rigidbody>().ToArray(), b => b.Step());
         Array.ForEach(live, b => Send(b, "LateUpdate"));
         var due = invokes.Where(i => i.time <= Time.time).ToArray();
         invokes.RemoveAll(due.Contains);
