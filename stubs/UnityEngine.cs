@@ -222,7 +222,10 @@ public class AssetBundle : Object
     }
 }
 
-public class Collider : Component { }
+public class Collider : Component
+{
+    internal float Distance(Vector3 point) => Vector3.Dot(point - transform.position, transform.up);
+}
 
 public class Rigidbody : Component
 {
@@ -237,7 +240,7 @@ public class Rigidbody : Component
         foreach (Collider c in Active<Collider>())
         {
             Vector3 n = c.transform.up;
-            float depth = Vector3.Dot(transform.position - c.transform.position, n);
+            float depth = c.Distance(transform.position);
             if (depth < 0)
             {
                 transform.position -= n * depth;
@@ -259,7 +262,7 @@ public static class Physics
         foreach (Collider c in Component.Active<Collider>())
         {
             Vector3 n = c.transform.up;
-            float distance = Vector3.Dot(origin - c.transform.position, n), closing = -Vector3.Dot(direction.normalized, n);
+            float distance = c.Distance(origin), closing = -Vector3.Dot(direction.normalized, n);
             float travel = Math.Max(0, distance - radius) / closing;
             if (distance >= 0 && closing > 0 && travel <= maxDistance && travel < nearest)
             {
